@@ -222,8 +222,8 @@ namespace Game.Questions
                 shuffled[rnd] = temp;
             }
 
-            // correctIndex is overwritten with the shuffled position, so from here on it refers to
-            // button order, not JSON order. The Question objects are re-read from JSON in every
+            // correctIndex and answers are overwritten with the shuffled order, so from here on they
+            // follow button order, not JSON order. The Question objects are re-read from JSON in every
             // StartGame, so the original order is back for the next game.
             int newCorrectIndex = shuffled.FindIndex(a => a.isCorrect);
             q.correctIndex = newCorrectIndex;
@@ -234,6 +234,7 @@ namespace Game.Questions
             {
                 var textComp = answerButtons[i].GetComponentInChildren<TMP_Text>();
                 textComp.text = shuffled[i].text;
+                q.answers[i] = shuffled[i].text;
                 textComp.color = Color.white;
 
                 answerButtons[i].image.sprite = defaultSprites[i];
@@ -568,7 +569,6 @@ namespace Game.Questions
             if (currentQuestionIndex < gameQuestions.Count)
             {
                 sidebarManager.HighlightPrizeLevel(currentQuestionIndex);
-                ShowQuestion();
             }
             else
             {
@@ -992,7 +992,7 @@ namespace Game.Questions
             // Walking away pays the value of the last question already answered; at index 0
             // nothing has been won, so the button does nothing.
             int earned = gameQuestions[currentQuestionIndex - 1].value;
-            Question q = gameQuestions[currentQuestionIndex - 1];
+            Question q = gameQuestions[currentQuestionIndex];
 
             lifelineExit.buttonImage.sprite = lifelineExit.chooseSprite;
 
