@@ -16,8 +16,8 @@ using Xunit;
 public class GameTests : IDisposable
 {
     private static readonly int[] Values = { 500, 1000, 2000, 5000, 10000, 20000, 40000, 75000, 125000, 250000, 500000, 1000000 };
-    private static readonly QuestionList File =
-        JsonUtility.FromJson<QuestionList>(System.IO.File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "questions.json")));
+    private static readonly QuestionList QuestionsFile =
+        JsonUtility.FromJson<QuestionList>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "questions.json")));
 
     private readonly TextWriter console = Console.Out;
     private readonly StringWriter log = new StringWriter();
@@ -34,7 +34,7 @@ public class GameTests : IDisposable
 
     private QuestionManager Game => host.game;
     private string Log => log.ToString();
-    private Question Shown => File.questions.Find(q => q.questionText == Game.questionText.text);
+    private Question Shown => QuestionsFile.questions.Find(q => q.questionText == Game.questionText.text);
     private int Correct => Array.FindIndex(Game.answerButtons, b => Text(b) == Shown.answers[Shown.correctIndex]);
     private bool[] ShownButtons => Game.answerButtons.Select(b => b.gameObject.activeSelf).ToArray();
 
