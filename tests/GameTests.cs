@@ -270,6 +270,19 @@ public class GameTests : IDisposable
     }
 
     [Fact]
+    public void AskTheAudience_AfterFiftyFifty_GivesNoVotesToTheHiddenAnswers()
+    {
+        StartGame();
+        host.Press("50:50");
+        Run(1.1f);
+        host.Press("Publiczność");
+        Run(9.6f);
+
+        for (int i = 0; i < 4; i++)
+            if (!ShownButtons[i]) Assert.Equal("0%", Game.audiencePercentTexts[i].text);
+    }
+
+    [Fact]
     public void Ladder_HighlightRisesALevel_PassedLevelsShowTheNormalDiamond()
     {
         StartGame();

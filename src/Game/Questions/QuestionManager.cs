@@ -862,16 +862,17 @@ namespace Game.Questions
             // percent. For example 60 leaves 40 to share among the three wrong answers.
             votes[correct] = Random.Range(50, 70);
             remaining -= votes[correct];
+            // Only the wrong answers still shown (after a 50:50, one) get votes.
             List<int> incorrect = new List<int>();
-            for (int i = 0; i < 4; i++)
+            foreach (int i in availableAnswerIndices)
                 if (i != correct) incorrect.Add(i);
 
             foreach (int i in incorrect)
             {
                 // Each wrong answer takes 0..remaining, and remaining shrinks each time, so the
-                // total never goes above 100. With 40 left, the first might take 15, leaving 25
-                // for the next.
-                int rnd = remaining > 0 ? Random.Range(0, remaining + 1) : 0;
+                // total never goes above 100; the last takes what is left, so it comes to 100.
+                // With 40 left, the first might take 15, leaving 25 for the next.
+                int rnd = i == incorrect[incorrect.Count - 1] ? remaining : remaining > 0 ? Random.Range(0, remaining + 1) : 0;
                 votes[i] = rnd;
                 remaining -= rnd;
             }
