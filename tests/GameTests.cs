@@ -273,9 +273,9 @@ public class GameTests : IDisposable
     public void AskTheAudience_AfterFiftyFifty_GivesNoVotesToTheHiddenAnswers()
     {
         StartGame();
-        host.Press("50:50");
+        Assert.True(host.Press("50:50"));
         Run(1.1f);
-        host.Press("Publiczność");
+        Assert.True(host.Press("Publiczność"));
         Run(9.6f);
 
         for (int i = 0; i < 4; i++)
