@@ -690,9 +690,8 @@ namespace Game.Questions
                     incorrectIndices.Add(i);
             }
 
-            // Although named secondCorrect, this is the wrong answer that stays visible.
-            int secondCorrect = incorrectIndices[Random.Range(0, incorrectIndices.Count)];
-            availableAnswerIndices = new List<int> { correct, secondCorrect };
+            int keptIncorrect = incorrectIndices[Random.Range(0, incorrectIndices.Count)];
+            availableAnswerIndices = new List<int> { correct, keptIncorrect };
 
             // Hides buttons rather than disabling them; ShowQuestion reactivates all four for the
             // next question.
