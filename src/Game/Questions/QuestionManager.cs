@@ -346,7 +346,7 @@ namespace Game.Questions
             Vector2 answersEndPos = answersStartPos - new Vector2(0f, slideDistance);
 
             Vector3 startScale = Vector3.one;
-            Vector3 endScale = new Vector3(1f, 1f, 1f);
+            Vector3 endScale = Vector3.one;
 
             float startAlpha = 1f;
             float endAlpha = 0f;
@@ -524,7 +524,7 @@ namespace Game.Questions
             // Panel rises 100 units into its laid-out position.
             Vector2 startPos = endPos - new Vector2(0f, 100f);
 
-            Vector3 startScale = new Vector3(1f, 1f, 1f);
+            Vector3 startScale = Vector3.one;
             Vector3 endScale = Vector3.one;
 
             statusPanelGroup.alpha = 0f;
@@ -587,7 +587,7 @@ namespace Game.Questions
             Vector2 endPos = rt.anchoredPosition;
             Vector2 startPos = endPos - new Vector2(0f, 100f);
 
-            Vector3 startScale = new Vector3(1f, 1f, 1f);
+            Vector3 startScale = Vector3.one;
             Vector3 endScale = Vector3.one;
 
             endPanelGroup.alpha = 0f;
