@@ -225,8 +225,7 @@ namespace Game.Questions
             // correctIndex and answers are overwritten with the shuffled order, so from here on they
             // follow button order, not JSON order. The Question objects are re-read from JSON in every
             // StartGame, so the original order is back for the next game.
-            int newCorrectIndex = shuffled.FindIndex(a => a.isCorrect);
-            q.correctIndex = newCorrectIndex;
+            q.correctIndex = shuffled.FindIndex(a => a.isCorrect);
 
             // Assumes at least as many shuffled answers as buttons; shuffled[i] is read for every
             // button.
