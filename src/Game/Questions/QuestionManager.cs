@@ -870,9 +870,9 @@ namespace Game.Questions
                 // Each wrong answer takes 0..remaining, and remaining shrinks each time, so the
                 // total never goes above 100; the last takes what is left, so it comes to 100.
                 // With 40 left, the first might take 15, leaving 25 for the next.
-                int rnd = i == incorrect[incorrect.Count - 1] ? remaining : remaining > 0 ? Random.Range(0, remaining + 1) : 0;
-                votes[i] = rnd;
-                remaining -= rnd;
+                int share = i == incorrect[incorrect.Count - 1] ? remaining : remaining > 0 ? Random.Range(0, remaining + 1) : 0;
+                votes[i] = share;
+                remaining -= share;
             }
             AudioManager.Instance.PlayAudienceSound();
             StartCoroutine(AnimateAudienceBars(votes));
